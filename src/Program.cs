@@ -21,8 +21,8 @@ namespace CertificatesInstaller
 
                 X509Store storeCAL = new X509Store(StoreName.CertificateAuthority, StoreLocation.LocalMachine);
                 // LocalMachine stores need write access, so ReadWrite opening fails with an
-                // exception unless the process runs elevated; the catch then prints only the
-                // message.
+                // exception unless the process runs elevated; the catch then prints the
+                // message and ends with a failure exit code.
                 storeCAL.Open(OpenFlags.ReadWrite);
 
                 //Install QCA 
@@ -79,6 +79,7 @@ namespace CertificatesInstaller
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                Environment.ExitCode = 1;
             }
         }
 

@@ -39,7 +39,7 @@ namespace CertificatesInstaller.Tests
             }
         }
 
-        static string Run(string exeDir)
+        static string Run(string exeDir, out int exitCode)
         {
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(exeDir, "CertificatesInstaller.exe") + "\"")
             {
@@ -52,6 +52,7 @@ namespace CertificatesInstaller.Tests
             {
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
+                exitCode = process.ExitCode;
                 return output;
             }
         }
@@ -59,7 +60,8 @@ namespace CertificatesInstaller.Tests
         [Fact]
         public void InstallsIntermediatesAndRoots()
         {
-            Assert.Equal("", Run(BuildDir));
+            Assert.Equal("", Run(BuildDir, out int exitCode));
+            Assert.Equal(0, exitCode);
             foreach (string name in Intermediates) Assert.True(InStore(StoreName.CertificateAuthority, name), name);
             foreach (string name in Roots) Assert.True(InStore(StoreName.Root, name), name);
         }
@@ -75,7 +77,8 @@ namespace CertificatesInstaller.Tests
                     File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
                 File.Delete(Path.Combine(dir, "DradaVelMobileeIDASQCAG3.crt"));
 
-                Assert.Contains("DradaVelMobileeIDASQCAG3.crt", Run(dir));
+                Assert.Contains("DradaVelMobileeIDASQCAG3.crt", Run(dir, out int exitCode));
+                Assert.NotEqual(0, exitCode);
                 foreach (string name in Roots) Assert.False(InStore(StoreName.Root, name), name);
             }
             finally { Directory.Delete(dir, true); }
