@@ -19,19 +19,19 @@ namespace CertificatesInstaller
                 string certFileQCAMOB = exePath + "\\TSPDQCAMOBG2.crt";
 
 
-                X509Store storeCAL = new X509Store(StoreName.CertificateAuthority, StoreLocation.LocalMachine);
+                X509Store storeCA = new X509Store(StoreName.CertificateAuthority, StoreLocation.LocalMachine);
                 // LocalMachine stores need write access, so ReadWrite opening fails with an
                 // exception unless the process runs elevated; the catch then prints the
                 // message and ends with a failure exit code.
-                storeCAL.Open(OpenFlags.ReadWrite);
+                storeCA.Open(OpenFlags.ReadWrite);
 
                 //Install QCA 
                 X509Certificate myQCA = X509Certificate.CreateFromCertFile(certFileQCA);
-                storeCAL.Add(new X509Certificate2(myQCA));
+                storeCA.Add(new X509Certificate2(myQCA));
 
                 //Install QCAMOB 
                 X509Certificate myQCAMOB = X509Certificate.CreateFromCertFile(certFileQCAMOB);
-                storeCAL.Add(new X509Certificate2(myQCAMOB));
+                storeCA.Add(new X509Certificate2(myQCAMOB));
 
                 //G3 certificates
 
@@ -39,22 +39,22 @@ namespace CertificatesInstaller
                 certFileQCAMOB = exePath + "\\DradaVelMobileeIDASQCAG3.crt";
                 //Install QCA 
                 myQCA = X509Certificate.CreateFromCertFile(certFileQCA);
-                storeCAL.Add(new X509Certificate2(myQCA));
+                storeCA.Add(new X509Certificate2(myQCA));
 
                 //Install QCAMOB 
                 myQCAMOB = X509Certificate.CreateFromCertFile(certFileQCAMOB);
-                storeCAL.Add(new X509Certificate2(myQCAMOB));
+                storeCA.Add(new X509Certificate2(myQCAMOB));
 
                 //OUTRAS QCA
                 certFileQCA = exePath + "\\DradaVelAdvancedeIDASCAG3.crt";
                 //Install QCA 
                 myQCA = X509Certificate.CreateFromCertFile(certFileQCA);
-                storeCAL.Add(new X509Certificate2(myQCA));
+                storeCA.Add(new X509Certificate2(myQCA));
 
                 // Any failure before this point skips Close, but certificates already added stay
                 // in the store; a rerun adds them again without harm since the store holds each
                 // certificate once.
-                storeCAL.Close();
+                storeCA.Close();
 
 
 
