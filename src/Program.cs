@@ -12,11 +12,11 @@ namespace CertificatesInstaller
             try
             {
                 // Files are resolved beside the executable, not the working directory.
-                string exePath = Directory.GetParent(Assembly.GetExecutingAssembly().Location).FullName;
+                string exeDir = Directory.GetParent(Assembly.GetExecutingAssembly().Location).FullName;
 
-                string certFileCAL = exePath + "\\CALSAVELRootCAG2.crt";
-                string certFileQCA = exePath + "\\TSPDQCAG2.crt";
-                string certFileQCAMOB = exePath + "\\TSPDQCAMOBG2.crt";
+                string certFileCAL = exeDir + "\\CALSAVELRootCAG2.crt";
+                string certFileQCA = exeDir + "\\TSPDQCAG2.crt";
+                string certFileQCAMOB = exeDir + "\\TSPDQCAMOBG2.crt";
 
 
                 X509Store storeCA = new X509Store(StoreName.CertificateAuthority, StoreLocation.LocalMachine);
@@ -35,8 +35,8 @@ namespace CertificatesInstaller
 
                 //G3 certificates
 
-                certFileQCA = exePath + "\\DradaVelQCAG3.crt";
-                certFileQCAMOB = exePath + "\\DradaVelMobileeIDASQCAG3.crt";
+                certFileQCA = exeDir + "\\DradaVelQCAG3.crt";
+                certFileQCAMOB = exeDir + "\\DradaVelMobileeIDASQCAG3.crt";
                 //Install QCA 
                 myQCA = X509Certificate.CreateFromCertFile(certFileQCA);
                 storeCA.Add(new X509Certificate2(myQCA));
@@ -46,7 +46,7 @@ namespace CertificatesInstaller
                 storeCA.Add(new X509Certificate2(myQCAMOB));
 
                 //OUTRAS QCA
-                certFileQCA = exePath + "\\DradaVelAdvancedeIDASCAG3.crt";
+                certFileQCA = exeDir + "\\DradaVelAdvancedeIDASCAG3.crt";
                 //Install QCA 
                 myQCA = X509Certificate.CreateFromCertFile(certFileQCA);
                 storeCA.Add(new X509Certificate2(myQCA));
@@ -68,7 +68,7 @@ namespace CertificatesInstaller
                 X509Certificate myR = X509Certificate.CreateFromCertFile(certFileCAL);
                 storeR.Add(new X509Certificate2(myR));
 
-                certFileCAL = exePath + "\\DradaVelRootCAG3.crt";
+                certFileCAL = exeDir + "\\DradaVelRootCAG3.crt";
                 //Install CAL
                 myR = X509Certificate.CreateFromCertFile(certFileCAL);
                 storeR.Add(new X509Certificate2(myR));
